@@ -488,15 +488,15 @@ namespace MyViewer
                                     .ToList();
                 }
 
-                // _pageShift is reset before SetMaximum because the Join maximum depends on it;
-                // FileIndexToPageNo may set it again.
+                // _pageShift is reset and FileIndexToPageNo may set it again, so SetMaximum runs
+                // after it, because the Join maximum depends on it.
                 _pageShift = false;
-                SetMaximum();
 
                 var arr = _childNode.Where(dat => dat.FilePath == filePath).ToList();
                 // The chosen file is shown when it is in the list, otherwise the index logged for
                 // this path.
                 _currentPageNo = FileIndexToPageNo((arr.Count > 0) ? _childNode.IndexOf(arr[0]) : Log.GetIndexFromLog(_filePath));
+                SetMaximum();
 
                 Paging(PagingEnum.Reload);
             }
@@ -531,7 +531,7 @@ namespace MyViewer
                         // Join page count with the first file alone (_pageShift) or paired; e.g. 5
                         // files give 3 pages either way, 4 files give 3 when shifted and 2 when
                         // not.
-                        SliderSeekBar.Maximum = (_childNode.Count + 1) / 2 + (_childNode.Count + 1) % 2 + (_pageShift ? 0 : -1);
+                        SliderSeekBar.Maximum = (_childNode.Count + 1) / 2 + (_pageShift ? (_childNode.Count + 1) % 2 : 0);
                         break;
 
                     default:
