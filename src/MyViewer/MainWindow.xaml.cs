@@ -385,8 +385,9 @@ namespace MyViewer
         private void Window_Closed(object sender, EventArgs e)
         {
             // Saves the last position as a file index, not a page number, so it stays valid
-            // whatever split/join mode is next used.
-            if (Log.AddIndexToLog(_filePath, PageNoToFileIndex(_currentPageNo)) == false)
+            // whatever split/join mode is next used; joined page 1 with _pageShift gives -1, which
+            // is saved as its file, 0.
+            if (Log.AddIndexToLog(_filePath, Math.Max(PageNoToFileIndex(_currentPageNo), 0)) == false)
             {
                 MessageBox.Show("fail to save log file" + "\r\n" + Log.LogFilePath);
             }
@@ -448,7 +449,7 @@ namespace MyViewer
                 if (_rootNode != null)
                 {
                     _rootNode.CloseStream();
-                    if (Log.AddIndexToLog(_filePath, PageNoToFileIndex(_currentPageNo)) == false)
+                    if (Log.AddIndexToLog(_filePath, Math.Max(PageNoToFileIndex(_currentPageNo), 0)) == false)
                     {
                         MessageBox.Show("fail to save log file" + "\r\n" + Log.LogFilePath);
                     }

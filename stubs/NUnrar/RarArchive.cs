@@ -1,5 +1,6 @@
 // Stand-in for NUnrar's RarArchive, which no registry here serves: only the members that
 // MyViewer calls, reading the archive through SharpCompress.
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -10,7 +11,7 @@ namespace NUnrar.Archive
     /// <summary>
     /// RARファイルです。
     /// </summary>
-    public class RarArchive
+    public class RarArchive : IDisposable
     {
         /// <summary>
         /// SharpCompressのRARファイルです。
@@ -41,7 +42,9 @@ namespace NUnrar.Archive
         /// <returns></returns>
         public static RarArchive Open(string filePath)
         {
-            return new RarArchive(SharpCompress.Archives.Rar.RarArchive.OpenArchive(filePath, null));
+            // The file is opened here, so Dispose closes it.
+            return new RarArchive(SharpCompress.Archives.Rar.RarArchive.OpenArchive(filePath,
+                SharpCompress.Readers.ReaderOptions.ForFilePath));
         }
 
         /// <summary>
@@ -52,6 +55,14 @@ namespace NUnrar.Archive
         public static RarArchive Open(Stream stream)
         {
             return new RarArchive(SharpCompress.Archives.Rar.RarArchive.OpenArchive(stream, null));
+        }
+
+        /// <summary>
+        /// パスから開いたファイルを閉じます。
+        /// </summary>
+        public void Dispose()
+        {
+            _archive.Dispose();
         }
     }
 }

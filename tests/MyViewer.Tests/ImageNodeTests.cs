@@ -85,13 +85,20 @@ namespace MyViewer.Tests
         [Fact]
         public void OpeningARarListsItsImagesAndTheImagesOfTheZipInside()
         {
-            var pages = Open(Path.Combine(DataFolder, "sample.rar"));
+            string path = Path.Combine(DataFolder, "sample.rar");
+            var root = new ImageNode(path);
+            var pages = new List<ImageNode>();
+            root.GetImageNodeList(pages);
 
             Assert.Equal(new[] { "p10.png", "p2.png", "in1.png" }, pages.Select(page => page.FilePath));
             byte[] p2 = PageBytes(pages[1]);
             Assert.Equal(72, p2.Length);
             Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, p2.Take(4));
             Assert.Equal(72, PageBytes(pages[2]).Length);
+
+            // CloseStream, as MainWindow calls it before opening the next file, lets go of the file.
+            root.CloseStream();
+            new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
         }
 
         [Fact]

@@ -92,6 +92,11 @@ namespace MyViewer.ctrl
         /// ZIPファイルです。
         /// </summary>
         ZipFile _zipArchive = null;
+
+        /// <summary>
+        /// RARファイルです。
+        /// </summary>
+        RarArchive _rarArchive = null;
         #endregion
 
         #region コンストラクタです。
@@ -313,6 +318,10 @@ namespace MyViewer.ctrl
             {
                 _zipArchive.Dispose();
             }
+            if (_rarArchive != null)
+            {
+                _rarArchive.Dispose();
+            }
         }
         #endregion
 
@@ -414,7 +423,17 @@ namespace MyViewer.ctrl
             // The opened ZipFile is kept in a field because leaf entries extract from it later. It
             // is released in CloseStream.
             _zipArchive = ZipFile.Read(filePath, _zipReadOption);
-            ExtactZipFile(_zipArchive);
+            try
+            {
+                ExtactZipFile(_zipArchive);
+            }
+            catch (Exception)
+            {
+                // A failing child, such as an encrypted nested archive, means this node is never
+                // returned, so the file is closed here.
+                _zipArchive.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
@@ -463,8 +482,19 @@ namespace MyViewer.ctrl
         /// <param name="stream"></param>
         private void ExtactRarFile(string filePath)
         {
-            RarArchive rarArchive = RarArchive.Open(filePath);
-            ExtactRarFile(rarArchive);
+            // Kept in a field like _zipArchive, because leaf entries read from it later; it is
+            // released in CloseStream.
+            _rarArchive = RarArchive.Open(filePath);
+            try
+            {
+                ExtactRarFile(_rarArchive);
+            }
+            catch (Exception)
+            {
+                // As for ZIP, a failing child leaves no node to close the file later.
+                _rarArchive.Dispose();
+                throw;
+            }
         }
 
         /// <summary>
