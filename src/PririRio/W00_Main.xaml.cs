@@ -739,15 +739,23 @@ namespace PririRio
             if (!File.Exists(this._path)) return;
 
             BitmapImage image = new BitmapImage();
-            using (var strm = new FileStream(this._path, FileMode.Open, FileAccess.Read))
+            try
             {
-               image.BeginInit();
-               // OnLoad reads the whole file during EndInit, so the stream can be closed right
-               // after without losing the image.
-               image.CacheOption = BitmapCacheOption.OnLoad;
-               image.StreamSource = strm;
-               image.EndInit();
-               strm.Close();
+               using (var strm = new FileStream(this._path, FileMode.Open, FileAccess.Read))
+               {
+                  image.BeginInit();
+                  // OnLoad reads the whole file during EndInit, so the stream can be closed right
+                  // after without losing the image.
+                  image.CacheOption = BitmapCacheOption.OnLoad;
+                  image.StreamSource = strm;
+                  image.EndInit();
+                  strm.Close();
+               }
+            }
+            catch (Exception)
+            {
+               // A file that cannot be read as an image stays empty, like a missing one.
+               return;
             }
 
             this._image = new Image();
@@ -773,12 +781,20 @@ namespace PririRio
          // クラスを初期化する
          private void InitializeClass ()
          {
-            int iw, ih;
-            using (FileStream fs = File.OpenRead(this._path))
-            using (var img = System.Drawing.Image.FromStream(fs, false, false))
+            int iw = 0, ih = 0;
+            try
             {
-               iw = img.Width;
-               ih = img.Height;
+               using (FileStream fs = File.OpenRead(this._path))
+               using (var img = System.Drawing.Image.FromStream(fs, false, false))
+               {
+                  iw = img.Width;
+                  ih = img.Height;
+               }
+            }
+            catch (Exception)
+            {
+               // A missing or unreadable file keeps a zero size, so the strip skips it as the
+               // thumbnails do.
             }
 
             // The scale factor is the larger overflow ratio, so the image fits both limits with
@@ -849,13 +865,21 @@ namespace PririRio
             if (!File.Exists(this._path)) return;
 
             BitmapImage image = new BitmapImage();
-            using (var strm = new FileStream(this._path, FileMode.Open, FileAccess.Read))
+            try
             {
-               image.BeginInit();
-               image.CacheOption = BitmapCacheOption.OnLoad;
-               image.StreamSource = strm;
-               image.EndInit();
-               strm.Close();
+               using (var strm = new FileStream(this._path, FileMode.Open, FileAccess.Read))
+               {
+                  image.BeginInit();
+                  image.CacheOption = BitmapCacheOption.OnLoad;
+                  image.StreamSource = strm;
+                  image.EndInit();
+                  strm.Close();
+               }
+            }
+            catch (Exception)
+            {
+               // A file that cannot be read as an image stays empty, like a missing one.
+               return;
             }
 
             this._image = new Image();
@@ -871,7 +895,7 @@ namespace PririRio
          // クローズする
          public void Close ()
          {
-            this._fs.Close();
+            this._fs?.Close();
          }
 
          // 画像の削除
@@ -888,15 +912,24 @@ namespace PririRio
             // When the file is missing, _fs stays null and the size stays unset.
             if (!File.Exists(this._path)) return;
 
-            // This stream stays open for the life of the thumbnail and is closed in Close;
-            // FileShare.Read lets AddImage reopen the same file for reading.
-            this._fs = new FileStream(this._path, FileMode.Open, FileAccess.Read, FileShare.Read);
-
             int w, h;
-            using (var img = System.Drawing.Image.FromStream(this._fs, false, false))
+            try
             {
-               w = img.Width;
-               h = img.Height;
+               // This stream stays open for the life of the thumbnail and is closed in Close;
+               // FileShare.Read lets AddImage reopen the same file for reading.
+               this._fs = new FileStream(this._path, FileMode.Open, FileAccess.Read, FileShare.Read);
+
+               using (var img = System.Drawing.Image.FromStream(this._fs, false, false))
+               {
+                  w = img.Width;
+                  h = img.Height;
+               }
+            }
+            catch (Exception)
+            {
+               // A file that cannot be read as an image stays an empty tile like a missing one;
+               // Close still closes the stream when it was opened.
+               return;
             }
             this.Height = HEIGHT;
             // Square images count as landscape; only taller-than-wide images become 90-wide

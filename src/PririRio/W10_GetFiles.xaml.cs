@@ -226,19 +226,24 @@ namespace PririRio {
             }
             //-----------------------------------------------
             var img = new Image();
-            // ReadAllBytes closes the file before decoding, so the preview decodes an in-memory
-            // copy. The image file is therefore not held open after this call.
-            byte[] imgBytes = File.ReadAllBytes(path);
-            using (var stream = new MemoryStream(imgBytes)) {
-                var WriteableBitmap = new WriteableBitmap(BitmapFrame.Create(stream));
-                stream.Close();
-                img.Width = cvsSource.Width;
-                img.Height = cvsSource.Height;
-                // Uniform keeps the aspect ratio inside the canvas size.
-                img.Stretch = System.Windows.Media.Stretch.Uniform;
-                img.Source = WriteableBitmap;
-                cvsSource.Children.Add(img);
-                img = null;
+            try {
+                // ReadAllBytes closes the file before decoding, so the preview decodes an in-memory
+                // copy. The image file is therefore not held open after this call.
+                byte[] imgBytes = File.ReadAllBytes(path);
+                using (var stream = new MemoryStream(imgBytes)) {
+                    var WriteableBitmap = new WriteableBitmap(BitmapFrame.Create(stream));
+                    stream.Close();
+                    img.Width = cvsSource.Width;
+                    img.Height = cvsSource.Height;
+                    // Uniform keeps the aspect ratio inside the canvas size.
+                    img.Stretch = System.Windows.Media.Stretch.Uniform;
+                    img.Source = WriteableBitmap;
+                    cvsSource.Children.Add(img);
+                    img = null;
+                }
+            }
+            catch (Exception) {
+                // A file that is locked or is no image leaves the preview empty.
             }
         }
 
