@@ -104,7 +104,7 @@ namespace MyViewer.ctrl
         /// <summary>
         /// コンストラクタです。
         /// </summary>
-        /// <param name="entry"></param>
+        /// <param name="rarEntry"></param>
         public ImageNode(RarArchiveEntry rarEntry)
         {
             // The type comes only from the entry name's extension, so a nested archive is
@@ -132,10 +132,10 @@ namespace MyViewer.ctrl
                     switch (_fileType)
                     {
                         case FileTypeEnum.Rar:
-                            ExtactRarFile(_archiveStream);
+                            ExtractRarFile(_archiveStream);
                             break;
                         case FileTypeEnum.Zip:
-                            ExtactZipFile(_archiveStream);
+                            ExtractZipFile(_archiveStream);
                             break;
                     }
                     break;
@@ -150,7 +150,7 @@ namespace MyViewer.ctrl
         /// <summary>
         /// コンストラクタです。
         /// </summary>
-        /// <param name="entry"></param>
+        /// <param name="zipEntry"></param>
         public ImageNode(ZipEntry zipEntry)
         {
             _fileType = GetFileType(zipEntry.FileName);
@@ -169,10 +169,10 @@ namespace MyViewer.ctrl
                     switch (_fileType)
                     {
                         case FileTypeEnum.Rar:
-                            ExtactRarFile(_archiveStream);
+                            ExtractRarFile(_archiveStream);
                             break;
                         case FileTypeEnum.Zip:
-                            ExtactZipFile(_archiveStream);
+                            ExtractZipFile(_archiveStream);
                             break;
                     }
                     break;
@@ -198,10 +198,10 @@ namespace MyViewer.ctrl
             switch (_fileType)
             {
                 case FileTypeEnum.Rar:
-                    ExtactRarFile(filePath);
+                    ExtractRarFile(filePath);
                     break;
                 case FileTypeEnum.Zip:
-                    ExtactZipFile(filePath);
+                    ExtractZipFile(filePath);
                     break;
                 case FileTypeEnum.Directory:
                     OpenDirectory(filePath);
@@ -380,9 +380,9 @@ namespace MyViewer.ctrl
         /// <returns></returns>
         private static bool IsImage(string filePath)
         {
-            foreach (var exe in _imageExtension)
+            foreach (var ext in _imageExtension)
             {
-                if (filePath.EndsWith(exe, StringComparison.CurrentCultureIgnoreCase))
+                if (filePath.EndsWith(ext, StringComparison.CurrentCultureIgnoreCase))
                 {
                     return true;
                 }
@@ -417,15 +417,15 @@ namespace MyViewer.ctrl
         /// <summary>
         /// ZIPファイルを展開します。
         /// </summary>
-        /// <param name="stream"></param>
-        private void ExtactZipFile(string filePath)
+        /// <param name="filePath"></param>
+        private void ExtractZipFile(string filePath)
         {
             // The opened ZipFile is kept in a field because leaf entries extract from it later. It
             // is released in CloseStream.
             _zipArchive = ZipFile.Read(filePath, _zipReadOption);
             try
             {
-                ExtactZipFile(_zipArchive);
+                ExtractZipFile(_zipArchive);
             }
             catch (Exception)
             {
@@ -440,21 +440,21 @@ namespace MyViewer.ctrl
         /// ZIPファイルを展開します。
         /// </summary>
         /// <param name="stream"></param>
-        private void ExtactZipFile(Stream stream)
+        private void ExtractZipFile(Stream stream)
         {
             // The stream was just written to, so it is rewound before ZipFile reads the header.
             stream.Seek(0, SeekOrigin.Begin);
             using (ZipFile zipArchive = ZipFile.Read(stream, _zipReadOption))
             {
-                ExtactZipFile(zipArchive);
+                ExtractZipFile(zipArchive);
             }
         }
 
         /// <summary>
         /// ZIPファイルを展開します。
         /// </summary>
-        /// <param name="stream"></param>
-        private void ExtactZipFile(ZipFile zipFile)
+        /// <param name="zipFile"></param>
+        private void ExtractZipFile(ZipFile zipFile)
         {
             IList<ImageNode> childNode = new List<ImageNode>();
 
@@ -479,15 +479,15 @@ namespace MyViewer.ctrl
         /// <summary>
         /// RARファイルを展開します。
         /// </summary>
-        /// <param name="stream"></param>
-        private void ExtactRarFile(string filePath)
+        /// <param name="filePath"></param>
+        private void ExtractRarFile(string filePath)
         {
             // Kept in a field like _zipArchive, because leaf entries read from it later; it is
             // released in CloseStream.
             _rarArchive = RarArchive.Open(filePath);
             try
             {
-                ExtactRarFile(_rarArchive);
+                ExtractRarFile(_rarArchive);
             }
             catch (Exception)
             {
@@ -501,15 +501,15 @@ namespace MyViewer.ctrl
         /// RARファイルを展開します。
         /// </summary>
         /// <param name="stream"></param>
-        private void ExtactRarFile(Stream stream)
+        private void ExtractRarFile(Stream stream)
         {
             // The stream was just written to, so it is rewound before the RAR reader opens it.
             stream.Seek(0, SeekOrigin.Begin);
             RarArchive rarArchive = RarArchive.Open(stream);
-            ExtactRarFile(rarArchive);
+            ExtractRarFile(rarArchive);
         }
 
-        private void ExtactRarFile(RarArchive rarArchive)
+        private void ExtractRarFile(RarArchive rarArchive)
         {
             IList<ImageNode> childNode = new List<ImageNode>();
 
