@@ -306,9 +306,9 @@ namespace MyViewer
             // Next when an odd number of these is true: right-to-left, left button, left half.
             // E.g. right-to-left with a left click on the left half gives Next, as the left side
             // leads forward in right-to-left reading.
-            bool b = e.ChangedButton == MouseButton.Left;
-            bool q = p.X < ScrollViewerMain.ActualWidth / 2;
-            PagingEnum pagingEnum = (RightToLeft == DirectionEnum.RightToLeft ^ b ^ q)
+            bool leftButton = e.ChangedButton == MouseButton.Left;
+            bool leftHalf = p.X < ScrollViewerMain.ActualWidth / 2;
+            PagingEnum pagingEnum = (RightToLeft == DirectionEnum.RightToLeft ^ leftButton ^ leftHalf)
                                     ? PagingEnum.Next
                                     : PagingEnum.Previous;
             Paging(pagingEnum);
@@ -824,24 +824,23 @@ namespace MyViewer
             mi.Header = "Open File";
             c.Items.Add(mi);
 
-            Separator se = new Separator();
-            c.Items.Add(se);
+            c.Items.Add(new Separator());
 
-            List<LogStruct> l = Log.LoadLogXml();
-            if (l == null)
+            List<LogStruct> logList = Log.LoadLogXml();
+            if (logList == null)
             {
                 MessageBox.Show("fail to load log file" + "\r\n" + Log.LogFilePath);
             }
             else
             {
-                foreach (LogStruct p in l)
+                foreach (LogStruct log in logList)
                 {
                     // Log entries with an empty path are skipped, since FileInfo cannot take them.
-                    if (string.IsNullOrEmpty(p.FilePath) == false)
+                    if (string.IsNullOrEmpty(log.FilePath) == false)
                     {
                         MenuItem menu = new MenuItem();
-                        menu.Header = new FileInfo(p.FilePath).Name;
-                        menu.ToolTip = p.FilePath;
+                        menu.Header = new FileInfo(log.FilePath).Name;
+                        menu.ToolTip = log.FilePath;
                         menu.Click += new RoutedEventHandler(MenuItemOpenFileLog_Click);
                         c.Items.Add(menu);
                     }
