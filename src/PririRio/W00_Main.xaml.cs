@@ -220,9 +220,8 @@ namespace PririRio
       // スライダ：マウスの左ボタンを離した
       private void slider1_PreviewMouseLeftButtonUp (object sender, MouseButtonEventArgs e)
       {
-         double xv = slider1.Value;
          // Rounds the dragged value down to a whole column or image index before scrolling.
-         slider1.Value = Math.Floor(xv);
+         slider1.Value = Math.Floor(slider1.Value);
          if (this._view == View.Small)
          {
             this._posSml = (int) this.slider1.Value;
@@ -430,8 +429,8 @@ namespace PririRio
 
          // MARGIN_LEFT_L is already counted in w, so the left margin is added twice; the canvas is
          // never narrower than the viewer.
-         double cc = MARGIN_LEFT_L + w + MARGIN_RIGHT_L;
-         this.cvsLarge.Width = this.svwLarge.Width < cc ? cc : this.svwLarge.Width;
+         double width = MARGIN_LEFT_L + w + MARGIN_RIGHT_L;
+         this.cvsLarge.Width = this.svwLarge.Width < width ? width : this.svwLarge.Width;
 
          // スライダの最大値
          this._sliderLargeMaxValue = this.GetSliderLargeMaxValue();
@@ -499,8 +498,8 @@ namespace PririRio
          }
 
          // Canvasの横幅
-         double cc = MARGIN_LEFT + (((w - 1) / this._prow + 1) * SPC_H_SML) + MARGIN_RIGHT;
-         this.cvsSmall.Width = this.svwSmall.Width < cc ? cc : this.svwSmall.Width;
+         double width = MARGIN_LEFT + (((w - 1) / this._prow + 1) * SPC_H_SML) + MARGIN_RIGHT;
+         this.cvsSmall.Width = this.svwSmall.Width < width ? width : this.svwSmall.Width;
 
          // スライダの最大値
          this._sliderSmallMaxValue = this._posMaxSml - this._countCol + 2;
@@ -526,8 +525,7 @@ namespace PririRio
             this.btnMinimize.Visibility = System.Windows.Visibility.Collapsed;
             this.slider1.Visibility = System.Windows.Visibility.Collapsed;
             this.pageTitle.Text = "使用するＯＳが不適切です。";
-            string msg = "Windows 7 または 8 を使用してください。";
-            CC.ShowMsg(msg, "EXC");
+            CC.ShowMsg("Windows 7 または 8 を使用してください。", CC.EXC);
             return;
          }
 
@@ -802,13 +800,13 @@ namespace PririRio
             // limits gives factor 3.667 and a size of 1090x818.
             double mw = iw / this.MAX_WIDTH;
             double mh = ih / this.MAX_HEIGHT;
-            double cc = Math.Max(mw, mh);
+            double scale = Math.Max(mw, mh);
             if (mw < 1 && mh < 1)
             {
-               cc = 1;
+               scale = 1;
             }
-            this.Width = Math.Floor(iw / cc);
-            this.Height = Math.Floor(ih / cc);
+            this.Width = Math.Floor(iw / scale);
+            this.Height = Math.Floor(ih / scale);
             this.Background = new SolidColorBrush(Colors.LightGray);
          }
       }

@@ -231,13 +231,13 @@ namespace PririRio {
                 // copy. The image file is therefore not held open after this call.
                 byte[] imgBytes = File.ReadAllBytes(path);
                 using (var stream = new MemoryStream(imgBytes)) {
-                    var WriteableBitmap = new WriteableBitmap(BitmapFrame.Create(stream));
+                    var bitmap = new WriteableBitmap(BitmapFrame.Create(stream));
                     stream.Close();
                     img.Width = cvsSource.Width;
                     img.Height = cvsSource.Height;
                     // Uniform keeps the aspect ratio inside the canvas size.
                     img.Stretch = System.Windows.Media.Stretch.Uniform;
-                    img.Source = WriteableBitmap;
+                    img.Source = bitmap;
                     cvsSource.Children.Add(img);
                     img = null;
                 }
